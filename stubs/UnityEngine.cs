@@ -111,7 +111,6 @@ namespace UnityEngine {
         }
 
         public Vector3 eulerAngles {
-            get { return rotation.eulerAngles; }
             set { rotation = new Quaternion(value.z); }
         }
 
@@ -487,13 +486,7 @@ namespace UnityEngine {
     }
 
     public struct Rect {
-        public float x, y, width, height;
-
         public Rect(float x, float y, float width, float height) {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
         }
     }
 
