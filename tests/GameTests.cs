@@ -7,12 +7,17 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test loads the scene that `dotnet run --project example` loads and plays it as a player would.
-public class GameTests {
+public class GameTests : IDisposable {
     StringWriter output = new StringWriter();
+    string file = Path.GetTempFileName();
+
+    public void Dispose() {
+        File.Delete(file);
+    }
 
     // A second launch after a first session that saved these PlayerPrefs; what the game prints from then on is kept.
     GameManager Load(params (string key, int value)[] saved) {
-        string file = Path.GetTempFileName();
+        File.Delete(file);
         TwistyWheelScene.Load(file);
         foreach((string key, int value) in saved) {
             PlayerPrefs.SetInt(key, value);
