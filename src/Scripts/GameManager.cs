@@ -198,7 +198,7 @@ public class GameManager : MonoBehaviour {
     }
 
     void OnEnable() {
-        Tapdaq.hasInterstitialsAvailableForOrientation += MyListenerMethod_7;
+        Tapdaq.hasInterstitialsAvailableForOrientation += OnInterstitialsAvailable;
     }
 
     // Use this for initialization
@@ -218,9 +218,8 @@ public class GameManager : MonoBehaviour {
         levelText.text = "Level: " + startLevel;
     }
 
-    void MyListenerMethod_7(string orientation) {
+    void OnInterstitialsAvailable(string orientation) {
         if(!interstitialShown) {
-            int i = int.Parse(orientation);
             interstitialShown = true;
             Tapdaq.ShowInterstitial();
         }
