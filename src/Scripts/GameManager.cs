@@ -570,7 +570,7 @@ public class GameManager : MonoBehaviour {
                         SoundManager.instance.PlayGood();
                     }
 
-                    SetTarget_();
+                    SetTarget();
                 }
             }
             else {
@@ -602,7 +602,7 @@ public class GameManager : MonoBehaviour {
         currentPointsText.text = currentPoints.ToString();
     }
 
-    public void SetTarget_() {
+    public void SetTarget() {
         int temp = UnityEngine.Random.Range(lastTarget == 2 ? 3 : 2, 6);
         if(temp == 5) {
             if(isColorRepeated == false) {
