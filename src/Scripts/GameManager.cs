@@ -1185,13 +1185,13 @@ public class GameManager : MonoBehaviour {
         StartCoroutine("HowToPlayAnim", false);
     }
 
-    IEnumerator HowToPlayAnim(bool isTrue) {
+    IEnumerator HowToPlayAnim(bool show) {
         CanvasGroup howToPlayCanvas = howToPlayPanel.GetComponent<CanvasGroup>();
 
         howToPlayCanvas.alpha = 0;
         howToPlayPanel.SetActive(true);
-        float startAlpha = isTrue ? 0 : 1;
-        float endAlpha = isTrue ? 1 : 0;
+        float startAlpha = show ? 0 : 1;
+        float endAlpha = show ? 1 : 0;
         float time = 0;
         while(time < 1f) {
             time += Time.fixedDeltaTime;
@@ -1201,6 +1201,6 @@ public class GameManager : MonoBehaviour {
         }
 
         howToPlayCanvas.alpha = endAlpha;
-        howToPlayPanel.SetActive(isTrue ? true : false);
+        howToPlayPanel.SetActive(show);
     }
 }
