@@ -376,7 +376,7 @@ public class GameManager : MonoBehaviour {
                 }
             }
 
-        if((startLevel >= 41))
+        if(startLevel >= 41)
             if(currentPoints <= 20) {
                 if(!secondChanceUsed) {
                     secondChanceUsed = true;
@@ -1001,7 +1001,7 @@ public class GameManager : MonoBehaviour {
             yield return new WaitForSeconds(1f);
         }
 
-        startPos = Vector3.up * 0f;
+        startPos = Vector3.zero;
         endPos = Vector3.right * -1250;
         endPos.y = 0;
         time = 0;
@@ -1017,7 +1017,7 @@ public class GameManager : MonoBehaviour {
 
         startPos = Vector3.right * 1250;
         startPos.y = 0;
-        endPos = Vector3.up * 0f;
+        endPos = Vector3.zero;
         wheelParent.localPosition = startPos;
         wheel.eulerAngles = Vector3.zero;
         arrow.localPosition = Vector3.up * 470;
@@ -1078,7 +1078,7 @@ public class GameManager : MonoBehaviour {
 
         while(time < 0.2f) {
             time += Time.fixedDeltaTime;
-            wheel.localPosition = Vector3.zero + new Vector3(UnityEngine.Random.Range(-10, 10), UnityEngine.Random.Range(-10, 10), UnityEngine.Random.Range(-10, 10));
+            wheel.localPosition = new Vector3(UnityEngine.Random.Range(-10, 10), UnityEngine.Random.Range(-10, 10), UnityEngine.Random.Range(-10, 10));
             yield return 0;
         }
 
