@@ -100,7 +100,7 @@ public static class TwistyWheelScene {
         game.maxRotateSpeed = 4.2f;
 
         PlayerLoop.Start();
-        Tapdaq.AnnounceInterstitials("1");
+        Tapdaq.AnnounceInterstitials("portrait");
         return game;
     }
 

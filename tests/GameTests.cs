@@ -353,7 +353,7 @@ public class GameTests : IDisposable {
     [Fact]
     public void TapdaqShowsOneInterstitialWhenItHasSome() {
         Load();
-        Tapdaq.AnnounceInterstitials("1");
+        Tapdaq.AnnounceInterstitials("portrait");
         Assert.Equal(1, Count("[tapdaq] interstitial shown"));
     }
 }
